@@ -102,5 +102,6 @@ int main(int argc, char **argv) {
         }
         close(listener);
         while (!isMode("normal")) usleep(100000);
+        sleep(1); /* booting */
     }
 }

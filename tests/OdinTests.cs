@@ -72,14 +72,23 @@ namespace Odin3Driver.Tests
                 string pda = phone.Image("pda image.tar"), csc = phone.Image("csc.tar");
 
                 object result = new OdinFlash(new OdinOptions(false, true, true, false, false, false), new OdinFiles(null, null, pda, null, csc)).Run(Phone.Adb);
-                WaitUntilToolEnds();
 
                 Assert.Equal(true, result);
+                Assert.Equal("device", Phone.Adb.Run("get-state").Trim());
+                WaitUntilToolEnds();
                 Assert.Equal(File.ReadAllBytes(pda), File.ReadAllBytes(Path.Combine(phone.Dir, "PDA")));
                 Assert.Equal(File.ReadAllBytes(csc), File.ReadAllBytes(Path.Combine(phone.Dir, "CSC")));
                 Assert.False(File.Exists(Path.Combine(phone.Dir, "PIT")));
-                Assert.Equal("device", Phone.Adb.Run("get-state").Trim());
             }
+        }
+
+        [Fact]
+        public void FlashThrowsAndClosesTheToolWhenAFileIsNotTaken() {
+            // The "Open" dialog reads quotes as delimiters, so the slot shows another path.
+            OdinFlash flash = new OdinFlash(new OdinOptions(false, true, true, false, false, false), new OdinFiles(null, null, "/images/pda\"1.tar", null, null));
+
+            Assert.Equal("Odin files could not be set!", Assert.Throws<Exception>(() => flash.Run(Phone.Adb)).Message);
+            WaitUntilToolEnds();
         }
 
         [Fact]
