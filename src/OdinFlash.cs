@@ -33,25 +33,31 @@ namespace SuperOneClick.AndroidDevices.Samsung.Common.Odin3
                 throw new Exception("Odin files could not be set!");
             }
 
-            //Reboot phone into download mode
-            new Reboot(Reboot.SpecialRebootType.Download).Run(adbInterface);
+            try {
+                //Reboot phone into download mode
+                new Reboot(Reboot.SpecialRebootType.Download).Run(adbInterface);
 
-            //wait for reboot
-            System.Threading.Thread.Sleep(5000);
+                //wait for reboot
+                System.Threading.Thread.Sleep(5000);
 
-            //wait for phone to connect
-            while (!odin.IsDeviceConnected()) {
-                System.Threading.Thread.Sleep(100);
+                //wait up to a minute for phone to connect
+                DateTime deadline = DateTime.Now.AddMinutes(1);
+                while (!odin.IsDeviceConnected()) {
+                    if (DateTime.Now > deadline) {
+                        throw new Exception("Phone was not seen in download mode!");
+                    }
+                    System.Threading.Thread.Sleep(100);
+                }
+
+                //Start flashing
+                odin.Run();
+
+                // Blocks until adb sees the phone again, which happens only after flashing completes
+                // and the phone boots normally.
+                new WaitForDevice().Run(adbInterface);
+            } finally {
+                odin.Close();
             }
-
-            //Start flashing
-            odin.Run();
-
-            // Blocks until adb sees the phone again, which happens only after flashing completes
-            // and the phone boots normally.
-            new WaitForDevice().Run(adbInterface);
-
-            odin.Close();
 
             return true;
         }

@@ -83,12 +83,21 @@ namespace Odin3Driver.Tests
         }
 
         [Fact]
-        public void FlashThrowsAndClosesTheToolWhenAFileIsNotTaken() {
+        public void FlashThrowsAndClosesTheToolWhenAFileIsNotTakenOrThePhoneIsNotSeen() {
+            OdinOptions options = new OdinOptions(false, true, true, false, false, false);
             // The "Open" dialog reads quotes as delimiters, so the slot shows another path.
-            OdinFlash flash = new OdinFlash(new OdinOptions(false, true, true, false, false, false), new OdinFiles(null, null, "/images/pda\"1.tar", null, null));
+            OdinFlash flash = new OdinFlash(options, new OdinFiles(null, null, "/images/pda\"1.tar", null, null));
 
             Assert.Equal("Odin files could not be set!", Assert.Throws<Exception>(() => flash.Run(Phone.Adb)).Message);
             WaitUntilToolEnds();
+
+            // No phone answers the reboot, so the tool never shows one.
+            using (new Phone(false)) {
+                flash = new OdinFlash(options, new OdinFiles(null, null, "/images/pda.tar", null, null));
+
+                Assert.Equal("Phone was not seen in download mode!", Assert.Throws<Exception>(() => flash.Run(Phone.Adb)).Message);
+                WaitUntilToolEnds();
+            }
         }
 
         [Fact]
