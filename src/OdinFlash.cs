@@ -41,9 +41,9 @@ namespace SuperOneClick.AndroidDevices.Samsung.Common.Odin3
                 System.Threading.Thread.Sleep(5000);
 
                 //wait up to a minute for phone to connect
-                DateTime deadline = DateTime.Now.AddMinutes(1);
+                DateTime deadline = DateTime.UtcNow.AddMinutes(1);
                 while (!odin.IsDeviceConnected()) {
-                    if (DateTime.Now > deadline) {
+                    if (DateTime.UtcNow > deadline) {
                         throw new Exception("Phone was not seen in download mode!");
                     }
                     System.Threading.Thread.Sleep(100);
